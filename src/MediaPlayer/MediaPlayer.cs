@@ -2494,7 +2494,7 @@ namespace CybeVel {
                     }
                     string fz ="";
                     if (!string.IsNullOrEmpty(cc)) {
-                        fz="<track id='" + id_4 + "' label='" + cc + "' kind='subtitles' srclang='en' src='" + movieUrl + "' default>";                            
+                        fz="<track id='" + id_4 + "' label='" + cc + "' kind='subtitles' srclang='en' src='" + movieUrl.Replace(".mp4",".vtt") + "' default>";                            
                     }
 
                     Output += "<div>";

@@ -1,0 +1,29 @@
+using System;
+using System.IO;
+using CybeVel.Example;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CybeVel.Tests
+{
+    // Renders the page through the example's host, each test from a fresh application folder.
+    public class WebPartPage : IDisposable
+    {
+        public readonly string AppDir = Path.Combine(Path.GetTempPath(), "aemp-" + Guid.NewGuid().ToString("N"));
+
+        public string Render(params string[] args)
+        {
+            string[] all = new string[args.Length + 2];
+            all[0] = "--app";
+            all[1] = AppDir;
+            args.CopyTo(all, 2);
+            return Program.Render(all);
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(AppDir)) Directory.Delete(AppDir, true);
+        }
+    }
+}
