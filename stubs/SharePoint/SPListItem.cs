@@ -73,7 +73,7 @@ namespace Microsoft.SharePoint
         public IEnumerator GetEnumerator() { return items.GetEnumerator(); }
     }
 
-    public enum SPFieldType { Invalid, Integer, Text, Note, DateTime, Counter, Choice, Lookup, Boolean, Number, URL, Computed, User }
+    public enum SPFieldType { Text, Note, DateTime, Counter, Choice, Lookup, Number, URL, Computed, User }
 
     public static class SPBuiltInFieldId
     {
@@ -82,7 +82,7 @@ namespace Microsoft.SharePoint
 
     public class SPField
     {
-        public Guid Id { get; internal set; }
+        internal Guid Id;
         public string InternalName { get; internal set; }
         public string Title { get; internal set; }
         public SPFieldType Type { get; internal set; }
@@ -157,7 +157,6 @@ namespace Microsoft.SharePoint
 
     public class SPFieldUserValue
     {
-        public int LookupId { get; internal set; }
         public string LookupValue { get; internal set; }
     }
 
@@ -168,7 +167,7 @@ namespace Microsoft.SharePoint
         {
             string[] parts = fieldValue.Split(new[] { ";#" }, StringSplitOptions.None);
             for (int i = 0; i + 1 < parts.Length; i += 2)
-                Add(new SPFieldUserValue { LookupId = int.Parse(parts[i]), LookupValue = parts[i + 1] });
+                Add(new SPFieldUserValue { LookupValue = parts[i + 1] });
         }
     }
 }

@@ -68,7 +68,6 @@ namespace Microsoft.SharePoint
         {
             Site = site;
             RelativeUrl = e.GetAttribute("url").Trim('/');
-            Title = e.GetAttribute("title");
             Url = site.Url + (RelativeUrl == "" ? "" : "/" + RelativeUrl);
             ServerRelativeUrl = site.ServerRelativeUrl + (RelativeUrl == "" || site.ServerRelativeUrl == "/" ? "" : "/") + RelativeUrl;
             Lists = new SPListCollection();
@@ -76,10 +75,9 @@ namespace Microsoft.SharePoint
         }
 
         internal string RelativeUrl;
-        public SPSite Site { get; private set; }
-        public string Title { get; private set; }
+        internal SPSite Site;
+        internal string ServerRelativeUrl;
         public string Url { get; private set; }
-        public string ServerRelativeUrl { get; private set; }
         public SPListCollection Lists { get; private set; }
 
         // a folder by its web-relative or server-relative address
@@ -113,7 +111,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public enum SPListTemplateType { GenericList = 100, DocumentLibrary = 101, Links = 103, Announcements = 104, PictureLibrary = 109, AssetLibrary = 851 }
+    public enum SPListTemplateType { GenericList = 100, DocumentLibrary = 101, Links = 103, AssetLibrary = 851 }
 
     public enum PAGETYPE { PAGE_DISPLAYFORM = 4 }
 
@@ -143,8 +141,8 @@ namespace Microsoft.SharePoint
             Name = Url.Substring(Url.LastIndexOf('/') + 1);
         }
 
+        internal string Url;
         public string Name { get; private set; }
-        public string Url { get; private set; }
         public override string ToString() { return Url; }
     }
 
@@ -209,7 +207,7 @@ namespace Microsoft.SharePoint
             }
         }
 
-        public SPWeb ParentWeb { get; private set; }
+        internal SPWeb ParentWeb;
         public string Title { get; private set; }
         public Guid ID { get; private set; }
         public SPListTemplateType BaseTemplate { get; private set; }

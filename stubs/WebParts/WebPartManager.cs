@@ -10,7 +10,6 @@ namespace System.Web.UI.WebControls.WebParts
     {
         readonly string name;
         internal WebPartDisplayMode(string name) { this.name = name; }
-        public string Name { get { return name; } }
         public override string ToString() { return name; }
     }
 

@@ -55,6 +55,8 @@ namespace CybeVel.Tests
                 string html = page.Render("ListName=Videos", "MovieName=clip.mp4", "Options=template=<h4>{Title}</h4>{Body}");
                 Assert.Contains("<h4>Product Clip</h4>A short look", html);
                 Assert.DoesNotContain("AEMPtitle", html);
+                string picked = page.Render("MovieName=top", "Options=template={Title} by {Editors} on {Modified}");
+                Assert.Contains("Product Clip by Ann Lee, Bo Chen on 5/4/2026", picked);
             }
         }
 

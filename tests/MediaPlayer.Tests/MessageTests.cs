@@ -5,22 +5,16 @@ namespace CybeVel.Tests
     // The texts of AEMP.resx for what can't be found, and the empty list.
     public class MessageTests
     {
-        static string Part(string html)
-        {
-            int start = html.IndexOf("AEWebpart\">") + 11;
-            return html.Substring(start, html.IndexOf("<script", start) - start);
-        }
-
         [Fact]
         public void SaysWhatIsMissing()
         {
             using (WebPartPage page = new WebPartPage()) {
-                Assert.Equal("Please open the tool pane and enter a list name or the address of a video.", Part(page.Render()));
-                Assert.Equal("Nope: List not found.", Part(page.Render("ListName=Nope")));
-                Assert.Equal("View not found: Nope", Part(page.Render("ListName=Videos", "ViewName=Nope")));
-                Assert.Equal("<br>Site not found: nosuch", Part(page.Render("SiteName=nosuch", "ViewName=")));
-                Assert.Equal("Media file not found.", Part(page.Render("SiteName=", "MovieName=nope.mp4")));
-                Assert.StartsWith("Default video not found in the playlist: nope.mp4", Part(page.Render("ShowPlaylist=true")));
+                Assert.Equal("Please open the tool pane and enter a list name or the address of a video.", WebPartPage.Part(page.Render()));
+                Assert.Equal("Nope: List not found.", WebPartPage.Part(page.Render("ListName=Nope")));
+                Assert.Equal("View not found: Nope", WebPartPage.Part(page.Render("ListName=Videos", "ViewName=Nope")));
+                Assert.Equal("<br>Site not found: nosuch", WebPartPage.Part(page.Render("SiteName=nosuch", "ViewName=")));
+                Assert.Equal("Media file not found.", WebPartPage.Part(page.Render("SiteName=", "MovieName=nope.mp4")));
+                Assert.StartsWith("Default video not found in the playlist: nope.mp4", WebPartPage.Part(page.Render("ShowPlaylist=true")));
             }
         }
 
@@ -28,8 +22,8 @@ namespace CybeVel.Tests
         public void EmptyListSaysSoOrHidesThePart()
         {
             using (WebPartPage page = new WebPartPage()) {
-                Assert.Equal("The list is empty.", Part(page.Render("ListName=Empty")));
-                Assert.Equal("Nothing yet", Part(page.Render("Options=noposts=Nothing yet")));
+                Assert.Equal("The list is empty.", WebPartPage.Part(page.Render("ListName=Empty")));
+                Assert.Equal("Nothing yet", WebPartPage.Part(page.Render("Options=noposts=Nothing yet")));
                 string hidden = page.Render("Options=noposts=hide");
                 Assert.Contains("function AEHideMediaPlayerWebpart() {\n  document.getElementById('MSOZoneCell_WebPartg_6e1a9c2f_4b3d_4e8a_a5c7_2f9d1b0e8c34').style.display='none';", hidden);
                 Assert.Contains("AEHideMediaPlayerWebpart();", hidden);

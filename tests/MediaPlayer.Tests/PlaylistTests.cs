@@ -51,19 +51,13 @@ namespace CybeVel.Tests
                 Assert.Matches(new Regex("</OBJECT></div><div id='AEMPCaption\\d+' class=AEMPcaption style='padding-top:5px;width:320px'></div></td><td valign=top style='padding:3px'><div class=AEMPplaylistcaption[^>]*>Playlist</div><table"), below);
                 Assert.Contains("Cap1[0] = 'A short look at the new product line, filmed at the spring fair in Basel.'", below);
                 string left = page.Render("PlaylistTemplate=<<");
-                Assert.Matches(new Regex("^<table><tr><td valign=top style='padding:3px'><div class=AEMPplaylistcaption.*</table></td><td valign=top><script"), Between(left));
+                Assert.Matches(new Regex("^<table><tr><td valign=top style='padding:3px'><div class=AEMPplaylistcaption.*</table></td><td valign=top>$"), WebPartPage.Part(left));
                 string scroll = page.Render("PlaylistTemplate=|", "PlayerHeight=200");
                 Assert.Contains("<div style='height:200px;overflow-y:scroll'><table class=AEMPtable", scroll);
                 string bare = page.Render("PlaylistTemplate=/nobutton/notitle");
                 Assert.DoesNotContain("play.gif", bare);
                 Assert.DoesNotContain("AEMPplaylistcaption", bare);
             }
-        }
-
-        static string Between(string html)
-        {
-            int start = html.IndexOf("AEWebpart\">") + 11;
-            return html.Substring(start);
         }
 
         [Fact]

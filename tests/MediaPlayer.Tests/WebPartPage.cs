@@ -21,6 +21,13 @@ namespace CybeVel.Tests
             return Program.Render(all);
         }
 
+        // what the part writes before its first script
+        public static string Part(string html)
+        {
+            int start = html.IndexOf("AEWebpart\">") + 11;
+            return html.Substring(start, html.IndexOf("<script", start) - start);
+        }
+
         public void Dispose()
         {
             if (Directory.Exists(AppDir)) Directory.Delete(AppDir, true);
