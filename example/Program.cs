@@ -36,10 +36,12 @@ namespace CybeVel.Example
             "  --site FILE         the site content (default: site.xml beside the program)\n" +
             "  --app DIR           the application folder, kept between runs (default: app beside the program)";
 
+        // the program's folder (not a test runner's shadow copy)
+        public static readonly string Here = Path.GetDirectoryName(new Uri(typeof(Options).Assembly.CodeBase).LocalPath);
+
         public static Options Parse(string[] args)
         {
-            string here = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
-            Options o = new Options { AppDir = Path.Combine(here, "app"), SiteFile = Path.Combine(here, "site.xml") };
+            Options o = new Options { AppDir = Path.Combine(Here, "app"), SiteFile = Path.Combine(Here, "site.xml") };
             for (int i = 0; i < args.Length; i++) {
                 string a = args[i];
                 if (!a.StartsWith("--")) {
@@ -100,13 +102,12 @@ namespace CybeVel.Example
         // SharePoint keeps the resource files
         static void LayOut(Options o)
         {
-            string here = Path.GetDirectoryName(new Uri(typeof(Program).Assembly.CodeBase).LocalPath);
             string bin = Path.Combine(o.AppDir, "bin");
             Directory.CreateDirectory(bin);
             Directory.CreateDirectory(Path.Combine(o.AppDir, "Resources"));
             foreach (Assembly a in new[] { typeof(Program).Assembly, typeof(DalneNix).Assembly, typeof(Microsoft.SharePoint.SPSite).Assembly })
                 File.Copy(new Uri(a.CodeBase).LocalPath, Path.Combine(bin, Path.GetFileName(new Uri(a.CodeBase).LocalPath)), true);
-            File.Copy(Path.Combine(here, "Resources", "AEMP.resx"), Path.Combine(o.AppDir, "Resources", "AEMP.resx"), true);
+            File.Copy(Path.Combine(Options.Here, "Resources", "AEMP.resx"), Path.Combine(o.AppDir, "Resources", "AEMP.resx"), true);
 
             string settings = string.Concat(o.Settings.Select(s => {
                 int eq = s.IndexOf('=');
