@@ -216,8 +216,10 @@ namespace Microsoft.SharePoint
         public SPFieldCollection Fields { get; private set; }
         public SPViewCollection Views { get; private set; }
 
-        // the items of the root folder, folders among them
-        public SPListItemCollection Items { get { return GetItems(new SPQuery()); } }
+        // every item of the list in every folder, the folders themselves left out
+        public SPListItemCollection Items {
+            get { return new SPListItemCollection(AllItems.Where(i => i.Folder == null)); }
+        }
 
         public SPListItemCollection Folders {
             get { return new SPListItemCollection(AllItems.Where(i => i.Folder != null)); }

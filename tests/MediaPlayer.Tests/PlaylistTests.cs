@@ -15,8 +15,8 @@ namespace CybeVel.Tests
                 Assert.Matches(new Regex("function setQTplayer(\\d+)\\(file,id\\) \\{\ndocument.getElementById\\('AEQuickPlayer\\1'\\).SetURL\\(file\\);"), html);
                 Assert.Contains("<div class=AEMPplaylistcaption style='font-size:14px;border-bottom:1px solid #aaa;padding-bottom:2px;margin-top:9px;margin-bottom:3px'>Playlist</div><table class=AEMPtable", html);
                 Assert.Matches(new Regex("<a style='font-size:14px' href=\"JavaScript:setQTplayer\\d+\\('/sites/media/Videos/intro.wmv',1\\);\"><img style='margin-top:3px;margin-right:3px' src='/_layouts/15/images/CybeVel/play.gif' border=0 title='Play video..'></a></td><td class=AEMPitem style='' valign=top><a style='font-size:14px' href=\"JavaScript:setQTplayer\\d+\\('/sites/media/Videos/intro.wmv',1\\);\">Introduction</a><br />Welcome to the media site.</td>"), html);
-                Assert.Equal(5, Regex.Matches(html, "<tr><td class=AEMPitem").Count);
-                Assert.DoesNotContain("lesson1.mp4", html);
+                Assert.Equal(6, Regex.Matches(html, "<tr><td class=AEMPitem").Count);
+                Assert.Contains("('/sites/media/Videos/Training/lesson1.mp4',4);\">Lesson One</a>", html);
                 Assert.Contains("<PARAM name=\"src\" value=\"/sites/media/Videos/clip.mp4\">", html);
             }
         }
@@ -36,7 +36,7 @@ namespace CybeVel.Tests
         {
             using (WebPartPage page = new WebPartPage()) {
                 string html = page.Render("ListName=Videos", "ShowPlaylist=true", "UseHtml5Player=true");
-                Assert.Contains("JavaScript:setQTplayer1('/sites/media/Videos/teaser.webm',1);", html);
+                Assert.Contains("JavaScript:setQTplayer1('/sites/media/Videos/teaser.webm',2);", html);
                 Assert.DoesNotContain("intro.wmv", html);
                 Assert.DoesNotContain("guide.pdf", html);
                 Assert.Contains("video.setAttribute('src', file);", html);
@@ -135,8 +135,8 @@ namespace CybeVel.Tests
         {
             using (WebPartPage page = new WebPartPage()) {
                 string html5 = page.Render("ListName=Videos", "MovieName=top", "UseHtml5Player=true", "LoopVideo=true", "Options=playall=1");
-                Assert.Contains("var videoCount = 2;", html5);
-                Assert.Contains("videos[0]='/sites/media/Videos/clip.mp4';videos[1]='/sites/media/Videos/teaser.webm';", html5);
+                Assert.Contains("var videoCount = 3;", html5);
+                Assert.Contains("videos[0]='/sites/media/Videos/clip.mp4';videos[1]='/sites/media/Videos/Training/lesson1.mp4';videos[2]='/sites/media/Videos/teaser.webm';", html5);
                 Assert.Matches(new Regex("document.getElementById\\('AEHtml5Video\\d+'\\).addEventListener\\('ended',AEmyHandler,false\\);"), html5);
                 Assert.Contains("  if (ii == videoCount) ii = 0;", html5);
                 Assert.DoesNotContain(" loop", Regex.Match(html5, "<video[^>]*>").Value);
@@ -149,15 +149,16 @@ namespace CybeVel.Tests
         public void PicksTheTopARandomOrTheWeeklyItem()
         {
             using (WebPartPage page = new WebPartPage()) {
-                string[] titles = { "Product Clip", "Introduction", "User Guide", "Promotion", "Training", "Teaser" };
+                string[] titles = { "Product Clip", "Introduction", "User Guide", "Promotion", "Lesson One", "Teaser" };
                 Assert.Contains(">Product Clip</span>", page.Render("ListName=Videos", "MovieName=top"));
                 Assert.Contains(Regex.Match(page.Render("MovieName=random"), "class=AEMPtitle[^>]*>([^<]*)").Groups[1].Value, titles);
                 string week = Regex.Match(page.Render("MovieName=weekly"), "class=AEMPtitle[^>]*>([^<]*)").Groups[1].Value;
+                Assert.Contains(week, titles);
                 Assert.Equal(week, Regex.Match(page.Render("MovieName=weekly"), "class=AEMPtitle[^>]*>([^<]*)").Groups[1].Value);
                 string next = Regex.Match(page.Render("Options=weekoffset=7"), "class=AEMPtitle[^>]*>([^<]*)").Groups[1].Value;
                 Assert.Equal(titles[(System.Array.IndexOf(titles, week) + 1) % titles.Length], next);
                 string random = page.Render("Options=", "ShowPlaylist=true", "MovieName=random", "UseHtml5Player=true");
-                Assert.Matches(new Regex("<video [^>]*><source src='/sites/media/Videos/(clip.mp4|teaser.webm)'>"), random);
+                Assert.Matches(new Regex("<video [^>]*><source src='/sites/media/Videos/(clip.mp4|Training/lesson1.mp4|teaser.webm)'>"), random);
             }
         }
     }

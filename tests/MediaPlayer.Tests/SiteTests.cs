@@ -33,7 +33,7 @@ namespace CybeVel.Tests
             using (WebPartPage page = new WebPartPage()) {
                 string html = page.Render("ListName=Videos", "ViewName=[cat]", "ShowPlaylist=true", "--query", "cat=Product");
                 Assert.Equal(new[] { "clip.mp4", "promo.flv", "teaser.webm" }, Files(html));
-                Assert.Equal(5, Files(page.Render("--query", "nocat=1")).Length);
+                Assert.Equal(6, Files(page.Render("--query", "nocat=1")).Length);
             }
         }
 
@@ -68,7 +68,7 @@ namespace CybeVel.Tests
         public void VideoLibraryPlaysVideoSetsAndSkipsTheirImages()
         {
             using (WebPartPage page = new WebPartPage()) {
-                string html = page.Render("ListName=Media Library", "ShowPlaylist=true");
+                string html = page.Render("ListName=Media Library", "ViewName=All Videos", "ShowPlaylist=true");
                 Assert.Contains("('/sites/media/MediaLibrary/Launch/launch.mp4',0);\">Launch Event</a><br />The launch of the year.", html);
                 Assert.Contains("JavaScript:setYTplayer1('https://www.youtube.com/embed/M7lc1UVf-VE?version=3',1);\">Live Stream</a>", html);
                 Assert.DoesNotContain("cover.jpg", html);
