@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Security;
+using System.Web.UI.WebControls.WebParts;
 using System.Web.Hosting;
 
 namespace CybeVel.Example
@@ -46,6 +47,9 @@ namespace CybeVel.Example
                 string a = args[i];
                 if (!a.StartsWith("--")) {
                     if (a.IndexOf('=') <= 0) throw new ArgumentException("not a Property=Value: " + a);
+                    PropertyInfo p = typeof(DalneNix).GetProperty(a.Substring(0, a.IndexOf('=')));
+                    WebBrowsableAttribute wb = p == null ? null : (WebBrowsableAttribute) Attribute.GetCustomAttribute(p, typeof(WebBrowsableAttribute));
+                    if (p == null || !(p.Name == "Title" || (wb != null && wb.Browsable))) throw new ArgumentException("not a property of the tool pane: " + a);
                     o.Properties.Add(a);
                     continue;
                 }

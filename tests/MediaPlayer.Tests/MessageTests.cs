@@ -1,8 +1,11 @@
+using System;
+using System.IO;
+using CybeVel.Example;
 using Xunit;
 
 namespace CybeVel.Tests
 {
-    // The texts of AEMP.resx for what can't be found, and the empty list.
+    // The texts of AEMP.resx for what can't be found, the empty list, and the start's word on a wrong property.
     public class MessageTests
     {
         [Fact]
@@ -15,6 +18,22 @@ namespace CybeVel.Tests
                 Assert.Equal("<br>Site not found: nosuch", WebPartPage.Part(page.Render("SiteName=nosuch", "ViewName=")));
                 Assert.Equal("Media file not found.", WebPartPage.Part(page.Render("SiteName=", "MovieName=nope.mp4")));
                 Assert.StartsWith("Default video not found in the playlist: nope.mp4", WebPartPage.Part(page.Render("ShowPlaylist=true")));
+            }
+        }
+
+        [Fact]
+        public void StartRefusesAPropertyThatTheToolPaneHasNot()
+        {
+            using (WebPartPage page = new WebPartPage()) {
+                TextWriter error = Console.Error;
+                StringWriter said = new StringWriter();
+                Console.SetError(said);
+                try {
+                    Assert.Equal(2, Program.Main(new[] { "--app", page.AppDir, "Foo=1" }));
+                } finally {
+                    Console.SetError(error);
+                }
+                Assert.StartsWith("not a property of the tool pane: Foo=1" + Environment.NewLine + "usage: mono Example.exe", said.ToString());
             }
         }
 
