@@ -313,7 +313,7 @@ namespace CybeVel {
         void ReceiveField(object objField) {
             if (trace) dmp += "<li>ReceiveField";
             if (objField != null  && !(objField is DBNull)){
-                myConnField = (string) objField;
+                myConnField = objField.ToString();
 
                 if (trace) dmp = dmp + "<li>Data received via field connection=" + myConnField;
             }
@@ -348,7 +348,7 @@ namespace CybeVel {
             dmp += "<li><b>OnLoad</b>";
 
             SPVersion = Microsoft.SharePoint.Administration.SPFarm.Local.BuildVersion.Major;
-            string ua = HttpContext.Current.Request.UserAgent.ToLower();
+            string ua = (HttpContext.Current.Request.UserAgent ?? "").ToLower();
             dmp += "<br>UA=" + ua;
 
             isSPFx = (!string.IsNullOrEmpty(this.Page.Request.QueryString["ifr"]));
@@ -368,7 +368,7 @@ namespace CybeVel {
                 disabled = true;
                 return;
             }
-            trace = (HttpContext.Current.Request.QueryString["aetrace"] != null);
+            trace = (HttpContext.Current.Request.QueryString["aetrace"] != null && Microsoft.SharePoint.SPContext.Current.FormContext.FormMode == Microsoft.SharePoint.WebControls.SPControlMode.Edit);
 
             dmp += "<li><b>CREATECHILDCONTROLS</b>";
     
@@ -457,6 +457,11 @@ namespace CybeVel {
 	    }
 
 
+        // a URL that the request may set, its quotes and angle brackets percent-encoded for attributes and scripts
+        private static string urlParm(string url) {
+            return url.Replace("'","%27").Replace("\"","%22").Replace("<","%3C").Replace(">","%3E");
+        }
+
         private string appSettingParms(string param, string varname) {
             string sp = "";
             sp = ConfigurationSettings.AppSettings[param];
@@ -529,7 +534,7 @@ namespace CybeVel {
             int weekOffset = 0;
 
             string eff = _Options;
-            if (isGallery && HttpContext.Current.Request.QueryString["options"] != null) eff = HttpContext.Current.Request.QueryString["options"]; 
+            if (isGallery && HttpContext.Current.Request.QueryString["options"] != null) eff = HttpUtility.HtmlEncode(HttpContext.Current.Request.QueryString["options"]); 
 
             foreach (var ff in eff.Split('|'))
             {
@@ -616,7 +621,7 @@ namespace CybeVel {
                         fs = value;
                         break;
                     case "trace":
-                        trace = (value == "1");
+                        trace = (value == "1" && eff == _Options);
                         break;
                     case "fulltrace":
                         fulltrace = Int32.Parse(value);
@@ -729,7 +734,7 @@ namespace CybeVel {
             if (random) movie = "";
             bool weekly = (movie == "weekly");
             if (weekly) movie = "";
-            string movieUrl = movie;
+            string movieUrl = urlParm(movie);
             string captext = "";
             string captid = "";
             string arr = "";
@@ -739,7 +744,7 @@ namespace CybeVel {
             string bgimage = _DefaultImage;
             if (bgimage.Contains("{")) {
                 foreach (string ff in HttpContext.Current.Request.QueryString) {
-                    bgimage = bgimage.Replace("{" + ff + "}",HttpContext.Current.Request.QueryString[ff].ToString());
+                    bgimage = bgimage.Replace("{" + ff + "}",urlParm(HttpContext.Current.Request.QueryString[ff]));
                 }
                 if (trace) dmp += "<li>Splash Image=" + bgimage;
             }
@@ -796,7 +801,7 @@ namespace CybeVel {
             int cdid = pc * 100;
 
             string rlid = "";
-            string ua = HttpContext.Current.Request.UserAgent.ToLower();
+            string ua = (HttpContext.Current.Request.UserAgent ?? "").ToLower();
             string uai = HttpContext.Current.Request.QueryString["useragent"];
             if (!string.IsNullOrEmpty(uai)) ua = uai;
             bool isMobile = (ua.Contains("iphone") || ua.Contains("ipod") || ua.Contains("ipad"));
@@ -1152,7 +1157,8 @@ namespace CybeVel {
                                     }
                                     catch {
                                         string emsg = Microsoft.SharePoint.Utilities.SPUtility.GetLocalizedString("$Resources:SharepointViewNotFound","AEMP",(uint)System.Globalization.CultureInfo.CurrentUICulture.LCID);
-                                        Output += emsg + view;
+                                        Output += emsg + HttpUtility.HtmlEncode(view);
+                                        if (!string.IsNullOrEmpty(site)) { if (shortened) ss1.Dispose(); web1.Dispose(); }
                                         WriteOutput(writer, header, footer, tiles, fs, isGallery, status);
                                         return;
                                     }
@@ -1187,7 +1193,7 @@ namespace CybeVel {
                                         col1 = l1.GetItems(q1);
                                     }
                                     catch (Exception ex2) {
-                                        Output += "<br>Folder " + list + ":" +ex2.Message;
+                                        Output += "<br>Folder " + HttpUtility.HtmlEncode(list) + ":" +ex2.Message;
                                     }
                                 } else {
                                     col1 = l1.Items;
@@ -1232,7 +1238,7 @@ namespace CybeVel {
                                             if (trace) dmp += "<li>Item ID=" + filter;
                                         } else if (!string.IsNullOrEmpty(isdl)) {
                                             string KKZid = HttpContext.Current.Request.QueryString["ID"];  
-                                            Int16 qk = Int16.Parse(KKZid); 
+                                            int qk; int.TryParse(KKZid, out qk); 
                                             if (isdl.Contains(":")) {
                                                 int iq = isdl.IndexOf(":");
                                                 string iql = isdl.Substring(0,iq);
@@ -1355,7 +1361,7 @@ namespace CybeVel {
                                             string captiant = "";
                                             if (!eh && !top) ap = "false";
                                             string wurl = "../_layouts/CybeVel/AERatingControl.aspx?IsDlg=1&list=" + list.Replace("'","%27");
-                                            if (!string.IsNullOrEmpty(site)) wurl += "&site=" + site; 
+                                            if (!string.IsNullOrEmpty(site)) wurl += "&site=" + site.Replace("'","%27"); 
                                             string buts = "";
                                             if(nbutton) {
                                                 buts = ConfigurationSettings.AppSettings["AEMP_PlaylistButton"];
@@ -1551,13 +1557,13 @@ namespace CybeVel {
                                                         uu1 = i["HLS"].ToString();
                                                         int jij = uu1.IndexOf(",");
                                                         if (jij>= 0) uu1 = uu1.Substring(0,jij);
-                                                        if (eh && !string.IsNullOrEmpty(movie) && !ohg) movieUrl = movie;
+                                                        if (eh && !string.IsNullOrEmpty(movie) && !ohg) movieUrl = urlParm(movie);
                                                     } else if ((string.IsNullOrEmpty(uu1) || uu1.EndsWith(".000")) && l1.Fields.ContainsField("URL")) {
                                                         //Adaptive Bitrate roll up web part
                                                         uu1 = i["URL"].ToString();
                                                         int jij = uu1.IndexOf(",");
                                                         if (jij>= 0) uu1 = uu1.Substring(0,jij);
-                                                        if (eh && !string.IsNullOrEmpty(movie) && !ohg) movieUrl = movie;
+                                                        if (eh && !string.IsNullOrEmpty(movie) && !ohg) movieUrl = urlParm(movie);
                                                     } else if (absflag) {
                                                         uu1 = i["EncodedAbsUrl"].ToString();
                                                     }
@@ -1977,7 +1983,7 @@ namespace CybeVel {
 
                                             if (eh && movieUrl == "") {
                                                 string emsg2 = Microsoft.SharePoint.Utilities.SPUtility.GetLocalizedString("$Resources:DefaultMovieNotFound","AEMP",(uint)System.Globalization.CultureInfo.CurrentUICulture.LCID);
-                                                Output += emsg2 + movie;
+                                                Output += emsg2 + HttpUtility.HtmlEncode(movie);
                                             }
                                         } else { //Items
                                             int hh=0;
@@ -2151,7 +2157,7 @@ namespace CybeVel {
                             }
                             catch (Exception ex) {
                                 string emsg4 = Microsoft.SharePoint.Utilities.SPUtility.GetLocalizedString("$Resources:ListNotFound","AEMP",(uint)System.Globalization.CultureInfo.CurrentUICulture.LCID);
-                                Output += list + ": " + emsg4;
+                                Output += HttpUtility.HtmlEncode(list) + ": " + emsg4;
                                 if (trace) dmp += "<li>" + ex.StackTrace;
                             }
                         } else {
@@ -2175,7 +2181,7 @@ namespace CybeVel {
                     }
                     catch (Exception ex) {
                         string emsg = Microsoft.SharePoint.Utilities.SPUtility.GetLocalizedString("$Resources:SiteNotFound","AEMP",(uint)System.Globalization.CultureInfo.CurrentUICulture.LCID);
-                        Output = Output + "<br>" + emsg + site;
+                        Output = Output + "<br>" + emsg + HttpUtility.HtmlEncode(site);
                         if (trace) dmp = dmp + "<li>Site not found:" + ex.Message + "<br>" + ex.StackTrace;
                     }
                 }                  
@@ -2813,7 +2819,7 @@ namespace CybeVel {
             if (isSPFx) {
                 string ifr = HttpContext.Current.Request.QueryString["ifr"];
                 string ifs = "<script type=\"text/javascript\">\n";
-                ifs += "window.onload=function() {window.parent.document.getElementById('AEIF_" + ifr + "').height=document.getElementById('" + this.ClientID + "').scrollHeight + 10};\n";
+                ifs += "window.onload=function() {window.parent.document.getElementById('AEIF_" + HttpUtility.JavaScriptStringEncode(ifr) + "').height=document.getElementById('" + this.ClientID + "').scrollHeight + 10};\n";
                 ifs += "</script>\n";
                 writer.Write(ifs);
             }

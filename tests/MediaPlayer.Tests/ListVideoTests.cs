@@ -68,6 +68,7 @@ namespace CybeVel.Tests
                     "AutoPlay=true", "LoopVideo=true", "Options=muted=1|volume=0.4|cc=English");
                 Assert.Matches(new Regex("<video id='AEHtml5Video\\d+' onloadstart='this.volume=0.4;' class=AEMPvideo [^>]* controls poster='/img/poster.jpg' autoplay loop muted ><source src='/sites/media/Videos/clip.mp4'>"), html);
                 Assert.Matches(new Regex("<track id='AEHtml5Track\\d+' label='English' kind='subtitles' srclang='en' src='/sites/media/Videos/clip.vtt' default>"), html);
+                Assert.Contains(" poster='/img/Bob%27s.jpg' autoplay", page.Render("DefaultImage=/img/{who}.jpg", "--query", "who=Bob's"));
             }
         }
 

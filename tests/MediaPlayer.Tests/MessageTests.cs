@@ -18,6 +18,10 @@ namespace CybeVel.Tests
                 Assert.Equal("<br>Site not found: nosuch", WebPartPage.Part(page.Render("SiteName=nosuch", "ViewName=")));
                 Assert.Equal("Media file not found.", WebPartPage.Part(page.Render("SiteName=", "MovieName=nope.mp4")));
                 Assert.StartsWith("Default video not found in the playlist: nope.mp4", WebPartPage.Part(page.Render("ShowPlaylist=true")));
+                Assert.StartsWith("Default video not found in the playlist: Tom &amp; Jerry.mp4", WebPartPage.Part(page.Render("--query", "video=Tom %26 Jerry.mp4")));
+                Assert.Equal("R&amp;D: List not found.", WebPartPage.Part(page.Render("--query", "list=R%26D")));
+                Assert.Equal("View not found: Bob&#39;s", WebPartPage.Part(page.Render("--query", "view=Bob's")));
+                Assert.Equal("<br>Site not found: r&amp;d", WebPartPage.Part(page.Render("--query", "site=r%26d")));
             }
         }
 

@@ -13,6 +13,9 @@ namespace CybeVel.Tests
                 string html = page.Render("ListName=Videos", "ShowPlaylist=true", "MovieName=clip.mp4", "--query", "wp=1&options=textposition=bottom&width=200&height=150&scrollbars=300");
                 Assert.Matches(new Regex("<video id='AEHtml5Video\\d+' class=AEMPvideo style='background-color:#505050' width='100%' height='150' controls ><source src='/sites/media/Videos/clip.mp4'>"), html);
                 Assert.Contains("margin-bottom:3px;margin-left:4px'>Playlist</div><div style='height:300px;overflow-y:scroll'>", html);
+                string text = page.Render("--query", "wp=1&options=header=<h3>Clips</h3>|trace=1");
+                Assert.Equal("&lt;h3&gt;Clips&lt;/h3&gt;", WebPartPage.Part(text));
+                Assert.DoesNotContain("<li><b>RENDER</b>", text);
             }
         }
 
@@ -23,6 +26,7 @@ namespace CybeVel.Tests
                 string html = page.Render("ListName=Videos", "MovieName=clip.mp4", "--query", "ifr=AB12");
                 Assert.Matches(new Regex("window.onload=function\\(\\) \\{window.parent.document.getElementById\\('AEIF_AB12'\\).height=document.getElementById\\('(g_[0-9a-f_]+)'\\).scrollHeight \\+ 10\\};"), html);
                 Assert.DoesNotContain("X-UA-Compatible", page.Render("MovieName=https://youtu.be/M7lc1UVf-VE", "--query", "ifr=AB12"));
+                Assert.Contains("getElementById('AEIF_it\\u0027s')", page.Render("--query", "ifr=it's"));
             }
         }
 
@@ -45,6 +49,7 @@ namespace CybeVel.Tests
                 string playlist = page.Render("--query", "AEMPListname=Videos&playlist=1&template=~&thumbnail=Thumbnail&view=Product");
                 Assert.Contains("background-image:url(/sites/media/SiteAssets/clip.jpg)", playlist);
                 Assert.DoesNotContain("intro.wmv", playlist);
+                Assert.Contains("<source src='/clips/Bob%27s.mp4'>", page.Render("ListName=", "UseHtml5Player=true", "--query", "video=/clips/Bob's.mp4"));
             }
         }
 
@@ -56,7 +61,8 @@ namespace CybeVel.Tests
                 Assert.Contains("<div id=\"g_6e1a9c2f_4b3d_4e8a_a5c7_2f9d1b0e8c34\" class=\"DalneNix AEWebpart\"><h3>Clips</h3><div class=AEMPcaption", html);
                 Assert.Matches(new Regex("<p>Shown at \\d+:\\d\\d:\\d\\d [AP]M</p>"), html);
                 Assert.Matches(new Regex("<ul style='font:8pt Consolas;[^>]*'><li><b>OnLoad</b>.*<li><b>CREATECHILDCONTROLS</b>.*<li><b>PRERENDER</b>.*<li><b>RENDER</b>"), html);
-                Assert.Contains("<li><b>RENDER</b>", page.Render("Options=", "--query", "aetrace=1"));
+                Assert.Contains("<li><b>RENDER</b>", page.Render("Options=", "--query", "aetrace=1", "--edit"));
+                Assert.DoesNotContain("<li><b>RENDER</b>", page.Render("--query", "aetrace=1"));
             }
         }
 

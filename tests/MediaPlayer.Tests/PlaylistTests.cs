@@ -127,6 +127,7 @@ namespace CybeVel.Tests
                 Assert.Matches(new Regex("onclick='AELikePage\\(102,\"http://sp.contoso.test/sites/media\",\"[0-9a-f-]{36}\",2\\)' ID='LikeButton102'"), html);
                 Assert.Contains("SP.SOD.registerSod('reputation.js', '/_layouts/15/reputation.js');", html);
                 Assert.DoesNotContain("AELikes.js", page.Render("--build", "14.0.7015.1000"));
+                Assert.Contains("src='../_layouts/CybeVel/AERatingControl.aspx?IsDlg=1&list=Videos&site=http://sp.contoso.test/sites/media/it%27s&item=2'", page.Render("--query", "site=http://sp.contoso.test/sites/media/it's"));
             }
         }
 
