@@ -758,17 +758,17 @@ namespace CybeVel {
  
             playerInstanceCounter++;
             int pc = playerInstanceCounter % 100;
-            string id_0 = "DalneNix" + pc;
-            string id_1 = "AEYtubePlayer" + pc;
-            string id_2 = "AEQuickPlayer" + pc;
-            string id_3 = "AEHtml5Video" + pc;
-            string id_4 = "AEHtml5Track" + pc;
-            string id_5 = "AEFlashPlayer" + pc;
-            string id_6 = "AESilvrPlayer" + pc;
-            string id_7 = "AEPreziPlayer" + pc;
-            string id_8 = "AEVimeoPlayer" + pc;
-            string id_9 = "AEIframPlayer" + pc;
-            string id_10 = "AEYoukuPlayer" + pc;
+            string wmPlayerId = "DalneNix" + pc;
+            string ytPlayerId = "AEYtubePlayer" + pc;
+            string qtPlayerId = "AEQuickPlayer" + pc;
+            string html5VideoId = "AEHtml5Video" + pc;
+            string html5TrackId = "AEHtml5Track" + pc;
+            string flashPlayerId = "AEFlashPlayer" + pc;
+            string silverlightPlayerId = "AESilvrPlayer" + pc;
+            string preziPlayerId = "AEPreziPlayer" + pc;
+            string vimeoPlayerId = "AEVimeoPlayer" + pc;
+            string iframePlayerId = "AEIframPlayer" + pc;
+            string youkuPlayerId = "AEYoukuPlayer" + pc;
 
             string firstmovie = "";
             bool itubed = false;
@@ -2313,20 +2313,20 @@ namespace CybeVel {
                     if (!jsplay) {
                         Output += "function setWMplayer" + pc + "(file,id) {\n";
                         if (bgimage == "MP6") {
-                            Output += "document.getElementById('" + id_0 + "').filename = file;\n";
+                            Output += "document.getElementById('" + wmPlayerId + "').filename = file;\n";
                         } else {
-                            Output += "document.getElementById('" + id_0 + "').URL = file;\n";
+                            Output += "document.getElementById('" + wmPlayerId + "').URL = file;\n";
                             if (HideMovieOnStart && useHtml5_playlist) {
-                                Output += "document.getElementById('" + id_0 + "').uimode = \"full\";\n";
+                                Output += "document.getElementById('" + wmPlayerId + "').uimode = \"full\";\n";
                             }
-                            Output += "document.getElementById('" + id_0 + "').controls.Play();\n";
+                            Output += "document.getElementById('" + wmPlayerId + "').controls.Play();\n";
                         }
                         Output += "setPopupLink" + pc + "(file);\n";
                         Output += "setCaption" + pc + "(id);\n";
                         Output += "}\n";
                         // Youtube
                         Output += "function setYTplayer" + pc + "(file,id) {\n";
-                        Output += "document.getElementById('" + id_1 + "').src = file + '&autoplay=1';\n";
+                        Output += "document.getElementById('" + ytPlayerId + "').src = file + '&autoplay=1';\n";
                         Output += "setPopupLink" + pc + "(file);\n";
                         Output += "setCaption" + pc + "(id);\n";
                         Output += "}\n";  
@@ -2334,7 +2334,7 @@ namespace CybeVel {
                     // Quicktime
                     Output += "function setQTplayer" + pc + "(file,id) {\n";
                     if (jsplay) {
-                        Output += "var video=document.getElementById('" + id_3 + "');\n";
+                        Output += "var video=document.getElementById('" + html5VideoId + "');\n";
                         if (ccf) {
                             Output += "var textTrack = video.textTracks[0];\n";
                             Output += "var cues = textTrack.cues;\n";
@@ -2343,14 +2343,14 @@ namespace CybeVel {
                             Output += "if (nbrCues > 0) {;\n";
                             Output += "  for (var i = nbrCues-1; i>=0; i--) {textTrack.removeCue(cues[i])};\n";
                             Output += "};\n";
-                            Output += "document.getElementById('" + id_4 + "').src = file.replace('.mp4','.vtt');\n";
+                            Output += "document.getElementById('" + html5TrackId + "').src = file.replace('.mp4','.vtt');\n";
                         }
                         Output += "video.setAttribute('src', file);\n";
                         Output += "video.load();\n";
                         Output += "video.play();\n";
                     } else {
-                        Output += "document.getElementById('" + id_2 + "').SetURL(file);\n";
-                        Output += "document.getElementById('" + id_2 + "').Play();\n";
+                        Output += "document.getElementById('" + qtPlayerId + "').SetURL(file);\n";
+                        Output += "document.getElementById('" + qtPlayerId + "').Play();\n";
                     }
                     Output += "setPopupLink" + pc + "(file);\n";
                     Output += "setCaption" + pc + "(id);\n";
@@ -2358,7 +2358,7 @@ namespace CybeVel {
                     if (!useHtml5) {
                         // Youku
                         Output += "function setYoukuplayer" + pc + "(file,id) {\n";
-                        Output += "  var oEmbed = document.getElementById('" + id_10 + "');\n";
+                        Output += "  var oEmbed = document.getElementById('" + youkuPlayerId + "');\n";
                         Output += "  var clone = oEmbed.cloneNode(true);\n";
                         Output += "  clone.setAttribute('src', file);\n";
                         Output += "  oEmbed.parentNode.replaceChild(clone,oEmbed);\n";
@@ -2370,40 +2370,40 @@ namespace CybeVel {
                         Output += "setPopupLink" + pc + "(filo);\n";
                         Output += "setCaption" + pc + "(id);\n";
                         Output += "if (strom != null && strom != filo && strom != '') {\n";
-                        Output += "  document.getElementById('" + id_5 + "').sendEvent('LOAD', {streamer:strom, file:filo, provider:'rtmp'});\n";
+                        Output += "  document.getElementById('" + flashPlayerId + "').sendEvent('LOAD', {streamer:strom, file:filo, provider:'rtmp'});\n";
                         Output += "}\n";
                         Output += "else {\n";
-                        Output += "  document.getElementById('" + id_5 + "').sendEvent('LOAD', filo);\n";
+                        Output += "  document.getElementById('" + flashPlayerId + "').sendEvent('LOAD', filo);\n";
                         Output += "}\n";
-                        Output += "document.getElementById('" + id_5 + "').sendEvent('PLAY', 'true');\n";
+                        Output += "document.getElementById('" + flashPlayerId + "').sendEvent('PLAY', 'true');\n";
                         Output += "}\n"; 
                         // pdf
                         Output += "function setPDFplayer" + pc + "(file,id) {\n";
-                        Output += "document.getElementById('" + id_5 + "').src = file + '" + pdfp + "';\n";
+                        Output += "document.getElementById('" + flashPlayerId + "').src = file + '" + pdfp + "';\n";
                         Output += "setCaption" + pc + "(id);\n";
                         Output += "}\n"; 
                         // Prezi
                         Output += "function setPreziplayer" + pc + "(file,id) {\n";
-                        if (itubed) Output += "document.getElementById('" + id_1 + "').src = 'http://prezi.com/embed/' + file;\n"; else Output += "document.getElementById('" + id_7 + "').src = 'http://prezi.com/embed/' + file;\n";
+                        if (itubed) Output += "document.getElementById('" + ytPlayerId + "').src = 'http://prezi.com/embed/' + file;\n"; else Output += "document.getElementById('" + preziPlayerId + "').src = 'http://prezi.com/embed/' + file;\n";
                         Output += "setCaption" + pc + "(id);\n";
                         Output += "}\n"; 
                         // Vimeo
                         Output += "function setVimeoplayer" + pc + "(file,id) {\n";
                         if (itubed) {
-                            Output += "document.getElementById('" + id_1 + "').src = 'http" + ss + "://player.vimeo.com/video/' + file;\n";
+                            Output += "document.getElementById('" + ytPlayerId + "').src = 'http" + ss + "://player.vimeo.com/video/' + file;\n";
                         } else {
-                            Output += "document.getElementById('" + id_8 + "').src = 'http" + ss + "://player.vimeo.com/video/' + file;\n";
+                            Output += "document.getElementById('" + vimeoPlayerId + "').src = 'http" + ss + "://player.vimeo.com/video/' + file;\n";
                         }
                         Output += "setCaption" + pc + "(id);\n";
                         Output += "}\n"; 
                         // iframe
                         Output += "function setIframeplayer" + pc + "(file,id) {\n";
-                        Output += "document.getElementById('" + id_9 + "').src = file;\n";
+                        Output += "document.getElementById('" + iframePlayerId + "').src = file;\n";
                         Output += "setCaption" + pc + "(id);\n";
                         Output += "}\n"; 
                         // flash player
                         Output += "function setFlashplayer" + pc + "(file,id) {\n";
-                        Output += "document.getElementById('" + id_5 + "').movie = file;\n";
+                        Output += "document.getElementById('" + flashPlayerId + "').movie = file;\n";
                         Output += "setCaption" + pc + "(id);\n";
                         Output += "}\n"; 
                         // silverlight player
@@ -2418,7 +2418,7 @@ namespace CybeVel {
                         Output += "}\n"; 
                         // kaltura player
                         Output += "function setKalturaPlayer" + pc + "(file,id) {\n";
-                        Output += "document.getElementById('" + id_9 + "').src = file;\n";
+                        Output += "document.getElementById('" + iframePlayerId + "').src = file;\n";
                         Output += "}\n"; 
                     }
                     Output += "</script>\n"; 
@@ -2464,7 +2464,7 @@ namespace CybeVel {
 
                     if (tborder) Output += "<p style='margin-top:3px; line-height:3px; margin-bottom:0px'></p>";
                     Output += "<div style='width:" + pwt + "; height:" + tah + "px; background-color:black'>";
-                    Output += "<iframe id='" + id_1 + "' width='" + pws + "' height='" + tah + "' src='" + sp + "' frameborder='0' style='border:1px solid gray' allowtransparency='true' allowfullscreen></iframe>";
+                    Output += "<iframe id='" + ytPlayerId + "' width='" + pws + "' height='" + tah + "' src='" + sp + "' frameborder='0' style='border:1px solid gray' allowtransparency='true' allowfullscreen></iframe>";
                     Output += "</div>";
                 } else if (movieUrl.IndexOf("youku.com") > 0 || (useHtml5_playlist && iyouku)) {
                     // Youku
@@ -2480,7 +2480,7 @@ namespace CybeVel {
                         }
                     }
                     if (!string.IsNullOrEmpty(sp)) sp = "http://player.youku.com/player.php/sid/" + sp + "/v.swf";
-                    Output += "<embed name='" + id_10 + "' id='" + id_10 + "' src='" + sp + "' quality='high' width=" + pws + " height=" + tah + "  allowScriptAccess='sameDomain' type='application/x-shockwave-flash'></embed>";
+                    Output += "<embed name='" + youkuPlayerId + "' id='" + youkuPlayerId + "' src='" + sp + "' quality='high' width=" + pws + " height=" + tah + "  allowScriptAccess='sameDomain' type='application/x-shockwave-flash'></embed>";
                 } else if (movieUrl != "" || (useHtml5_playlist && !isprg)) {
                     if (trace) dmp += "<li>Movie URL=" + movieUrl;
                     string fte = "";
@@ -2500,7 +2500,7 @@ namespace CybeVel {
                     }
                     string fz ="";
                     if (!string.IsNullOrEmpty(cc)) {
-                        fz="<track id='" + id_4 + "' label='" + cc + "' kind='subtitles' srclang='en' src='" + movieUrl.Replace(".mp4",".vtt") + "' default>";                            
+                        fz="<track id='" + html5TrackId + "' label='" + cc + "' kind='subtitles' srclang='en' src='" + movieUrl.Replace(".mp4",".vtt") + "' default>";                            
                     }
 
                     Output += "<div>";
@@ -2516,7 +2516,7 @@ namespace CybeVel {
                         if (!string.IsNullOrEmpty(ecvol) && autoPlay) muts = " onloadstart='this.volume=" + ecvol + ";'";
                         string pws1 = tah.ToString();
                         if (tah == 0) pws1 = "100%";
-                        Output += "<video id='" + id_3 + "'" + muts + " class=AEMPvideo style='background-color:#505050' width='" + pws + "' height='" + pws1 + "' controls" + cl + pst + aps + " ><source src='" + movieUrl + "'>" + fz + "Your browser does not support HTML5 video</video>";
+                        Output += "<video id='" + html5VideoId + "'" + muts + " class=AEMPvideo style='background-color:#505050' width='" + pws + "' height='" + pws1 + "' controls" + cl + pst + aps + " ><source src='" + movieUrl + "'>" + fz + "Your browser does not support HTML5 video</video>";
 
                         if (play_all) {
                             Output += "<script type=\"text/javascript\">\n";
@@ -2524,14 +2524,14 @@ namespace CybeVel {
                             Output += "var videoCount = " + cv + ";\n";
                             Output += "var ii = 0;\n";
                             Output += videoScript;
-                            Output += "document.getElementById('" + id_3 + "').addEventListener('ended',AEmyHandler,false);\n";
+                            Output += "document.getElementById('" + html5VideoId + "').addEventListener('ended',AEmyHandler,false);\n";
                             Output += "function AEmyHandler() {\n";
                             Output += "  ii++;";
                             if (_LoopVideo) Output += "  if (ii == videoCount) ii = 0;\n";
                             Output += "  if (ii < videoCount) {";
-                            Output += "    document.getElementById('" + id_3 + "').setAttribute('src',videos[ii]);\n";
-                            Output += "    document.getElementById('" + id_3 + "').load();\n";
-                            Output += "    document.getElementById('" + id_3 + "').play();\n";
+                            Output += "    document.getElementById('" + html5VideoId + "').setAttribute('src',videos[ii]);\n";
+                            Output += "    document.getElementById('" + html5VideoId + "').load();\n";
+                            Output += "    document.getElementById('" + html5VideoId + "').play();\n";
                             Output += "  };\n";
                             Output += "};\n";
                             Output += "</script>\n";
@@ -2539,12 +2539,12 @@ namespace CybeVel {
                     } else if (!_UseFlvPlayer && !_UseWindowsMediaPlayer && (fte == ".mov" || fte == ".mp4" || fte == ".m4v" || _UseQuickTimePlayer )) {
                         if (jsplay) {
                             if (trace) dmp = dmp + "<li>using HTML5 VIDEO tag";
-                            Output += "<video id='" + id_3 + "' width='" + pws + "' height='" + tah + "' controls ><source src='" + movieUrl + "'>" + fz + "Your browser does not support HTML5 video</video>";
+                            Output += "<video id='" + html5VideoId + "' width='" + pws + "' height='" + tah + "' controls ><source src='" + movieUrl + "'>" + fz + "Your browser does not support HTML5 video</video>";
                         } else {
                             if (trace) dmp = dmp + "<li>using Quicktime Plugin";
                             
                             if (firstmovie != "") movieUrl = firstmovie;
-                            Output += "<OBJECT ID=\"" + id_2 + "\" width=" + pws + " height=" + tah + " classid=\"clsid:02BF25D5-8C17-4B23-BC80-D3488ABDDC6B\" codebase=\"http" + ss +"://www.apple.com/qtactivex/qtplugin.cab\" align=\"middle\">";
+                            Output += "<OBJECT ID=\"" + qtPlayerId + "\" width=" + pws + " height=" + tah + " classid=\"clsid:02BF25D5-8C17-4B23-BC80-D3488ABDDC6B\" codebase=\"http" + ss +"://www.apple.com/qtactivex/qtplugin.cab\" align=\"middle\">";
                             Output = Output + "<PARAM name=\"src\" value=\"" + movieUrl + "\">";
                             Output = Output + "<PARAM name=\"autoplay\" value=\"" + ap + "\">";
                             Output += "<PARAM NAME=\"controller\" value=\"true\">";
@@ -2552,13 +2552,13 @@ namespace CybeVel {
                             Output += "<PARAM NAME=\"scale\" value=\"aspect\">";
                             Output += "<PARAM NAME=\"enablejavascript\" value=\"true\">";
                             if (!string.IsNullOrEmpty(wm)) Output = Output + "<param name=wmode value='" + wm + "'>";
-                            Output += "<EMBED name=\"" + id_2 + "\" id=\"" + id_2 + "\" type=\"video/quicktime\" enablejavascript=\"true\" scale=\"aspect\" pluginspage=\"http" + ss + "://www.apple.com/quicktime/download/\" src=\"" + movieUrl + "\" name=\"" + id_2 + "\" width=" + pws + " height=" + tah + " autoplay=\"" + ap + "\" wmode=\"transparent\" controller=\"true\"></EMBED>";
+                            Output += "<EMBED name=\"" + qtPlayerId + "\" id=\"" + qtPlayerId + "\" type=\"video/quicktime\" enablejavascript=\"true\" scale=\"aspect\" pluginspage=\"http" + ss + "://www.apple.com/quicktime/download/\" src=\"" + movieUrl + "\" name=\"" + qtPlayerId + "\" width=" + pws + " height=" + tah + " autoplay=\"" + ap + "\" wmode=\"transparent\" controller=\"true\"></EMBED>";
                             Output = Output + playercss;
                             Output += "</OBJECT>";
                         }
                     } else if (fte == ".pdf" || cpdf ) {
                         if (useHtml5_playlist) {
-                            Output += "<iframe ID=\"" + id_5 + "\" src=\"" + movieUrl + pdfp + "\" width=" + pws + " height=" + tah + "></iframe>";
+                            Output += "<iframe ID=\"" + flashPlayerId + "\" src=\"" + movieUrl + pdfp + "\" width=" + pws + " height=" + tah + "></iframe>";
                         } else {
                             Output += "<embed src=\"" + movieUrl + pdfp + "\" width=" + pws + " height=" + tah + ">";
                         }
@@ -2580,13 +2580,13 @@ namespace CybeVel {
 
                             if (_LoopVideo) u2ft += "&repeat=always" ;
 
-                            Output += "<OBJECT ID=\"" + id_5 + "\" width=" + pws + " height=" + tah + " classid=\"clsid:D27CDB6E-AE6D-11cf-96B8-444553540000\" codebase=\"http" + ss + "://download.macromedia.com/pub/shockwave/cabs/flash/swflash.cab#version=6,0,40,0\">";
+                            Output += "<OBJECT ID=\"" + flashPlayerId + "\" width=" + pws + " height=" + tah + " classid=\"clsid:D27CDB6E-AE6D-11cf-96B8-444553540000\" codebase=\"http" + ss + "://download.macromedia.com/pub/shockwave/cabs/flash/swflash.cab#version=6,0,40,0\">";
                             
                             Output = Output + "<PARAM name=\"flashvars\" ID=\"flashvars\" value=\"" + u2ft + "\" />";
                             Output = Output + "<PARAM name=\"movie\" value=\"" + sfw + "\" />";
                             Output = Output + "<PARAM name=\"allowfullscreen\" value=\"" + afs + "\" />";
                             Output += "<PARAM NAME=\"wmode\" VALUE=\"transparent\">";
-                            Output += "<EMBED name=\"" + id_5 + "\" id=\"" + id_5 + "\" src=\"" + sfw + "\" width=" + pws + " height=" + tah + " wmode=\"transparent\" allowfullscreen=\"" + afs + "\" type=\"application/x-shockwave-flash\" pluginspage=\"http" + ss + "://www.macromedia.com/go/getflashplayer\" flashvars=\"" + u2ft +"\" />";
+                            Output += "<EMBED name=\"" + flashPlayerId + "\" id=\"" + flashPlayerId + "\" src=\"" + sfw + "\" width=" + pws + " height=" + tah + " wmode=\"transparent\" allowfullscreen=\"" + afs + "\" type=\"application/x-shockwave-flash\" pluginspage=\"http" + ss + "://www.macromedia.com/go/getflashplayer\" flashvars=\"" + u2ft +"\" />";
                             Output = Output + playercss;
                             Output += "</OBJECT>";
                         } else {
@@ -2609,7 +2609,7 @@ namespace CybeVel {
                                 u2ft = "file:'" + u2ft + "'";
                             }
                             if (_LoopVideo) u2ft += ",repeat:'always'";
-                            string swfcontainer = "swfcontainer" + id_5;
+                            string swfcontainer = "swfcontainer" + flashPlayerId;
                             Output += "<p id='" + swfcontainer + "'>Please install the Flash Plugin</p>";
                             if (trace && !string.IsNullOrEmpty(urlmap)) Output += "<ul id='jstrace' style='font:8pt Consolas;color:black;background-color:#ccffff;padding-left:1.5em'></ul>";
                             Output += "<script type=\"text/javascript\">\n";
@@ -2628,18 +2628,18 @@ namespace CybeVel {
                                 Output += "var flashvars = { " + u2ft + ",autostart:'" + ap + "'" + pwf0 + " };\n";
                             }
                             Output += "var params = { allowfullscreen:'" + afs + "', allowscriptaccess:'always', wmode:'transparent' };\n";
-                            Output += "var attributes = { id:'" + id_5 + "', name:'" + id_5 + "' };\n";
+                            Output += "var attributes = { id:'" + flashPlayerId + "', name:'" + flashPlayerId + "' };\n";
                             Output += "swfobject.embedSWF('" + sfw + "','" + swfcontainer + "','" + pws + "','" + tah + "','9.0.0','false', flashvars, params, attributes);\n";
                             Output += "</script>\n";
                         }
                     } else if (ikalturaed) {
-                        Output += "<iframe id='" + id_9 + "' src='' width='" + pws + "' height='" + tah + "' allowfullscreen webkitallowfullscreen mozAllowFullScreen frameBorder='0'></iframe>";
+                        Output += "<iframe id='" + iframePlayerId + "' src='' width='" + pws + "' height='" + tah + "' allowfullscreen webkitallowfullscreen mozAllowFullScreen frameBorder='0'></iframe>";
                     } else if (movieUrl.ToLower().Contains("prezi.com/")) {
                         int ukl = movieUrl.IndexOf(".com/");
                         string sp1 = movieUrl.Substring(ukl+5);
                         ukl = sp1.IndexOf("/");
                         sp1 = sp1.Substring(0,ukl);
-                        Output += "<iframe id='" + id_7 + "' src='http://prezi.com/embed/" + sp1 + "/?bgcolor=ffffff&amp;lock_to_path=0&amp;autoplay=no&amp;autohide_ctrls=0' width='" + pws + "' height='" + tah + "' frameBorder='0'></iframe>";
+                        Output += "<iframe id='" + preziPlayerId + "' src='http://prezi.com/embed/" + sp1 + "/?bgcolor=ffffff&amp;lock_to_path=0&amp;autoplay=no&amp;autohide_ctrls=0' width='" + pws + "' height='" + tah + "' frameBorder='0'></iframe>";
                     } else if (movieUrl.ToLower().Contains("vimeo.com/") || ivmeoed) {
                         // VIMEO
                         string vp = "";
@@ -2649,16 +2649,16 @@ namespace CybeVel {
                             vp = "http" + ss + "://player.vimeo.com/video/" + movieUrl.Substring(jik+1);
                             if (!string.IsNullOrEmpty(bgimage)) {
                                 vp = vp + "?autoplay=1";
-                                Output += "<img style='cursor:pointer' src='" + bgimage + "' width='" + pws + "' onclick='this.style.display=\"none\";document.getElementById(\"" + id_8 + "\").style.display=\"block\";document.getElementById(\"" + id_8 + "\").src=\"" + vp + "\";' />";
+                                Output += "<img style='cursor:pointer' src='" + bgimage + "' width='" + pws + "' onclick='this.style.display=\"none\";document.getElementById(\"" + vimeoPlayerId + "\").style.display=\"block\";document.getElementById(\"" + vimeoPlayerId + "\").src=\"" + vp + "\";' />";
                                 vsh = " style='display:none'";
                                 vp = "";
                             }
                         }
-                        Output += "<iframe id='" + id_8 + "'" + vsh + " src='" + vp + "' width='" + pws + "' height='" + tah + "' frameborder='0' webkitAllowFullScreen mozallowfullscreen allowFullScreen></iframe>";
+                        Output += "<iframe id='" + vimeoPlayerId + "'" + vsh + " src='" + vp + "' width='" + pws + "' height='" + tah + "' frameborder='0' webkitAllowFullScreen mozallowfullscreen allowFullScreen></iframe>";
                     } else if (iframe) {
                         // Iframe
                         if (string.IsNullOrEmpty(movieUrl) && !string.IsNullOrEmpty(bgimage)) movieUrl = bgimage;
-                        Output += "<iframe id='" + id_9 + "' src='" + movieUrl + "' width='" + pws + "' height='" + tah + "' frameborder='0' webkitAllowFullScreen mozallowfullscreen allowFullScreen></iframe>";
+                        Output += "<iframe id='" + iframePlayerId + "' src='" + movieUrl + "' width='" + pws + "' height='" + tah + "' frameborder='0' webkitAllowFullScreen mozallowfullscreen allowFullScreen></iframe>";
                     } else {
                         if ((!useHtml5_playlist || movieUrl != "") && connStatus == 0 && _ShowFirstFrame) ap = "true"; 
                         // windows media player
@@ -2669,7 +2669,7 @@ namespace CybeVel {
                             arf = "<br>";
                         }
 
-                        Output += "<OBJECT ID=\"" + id_0 + "\" width=" + pws + " height=" + tah + " classid=\"CLSID:" + aw + "\" codebase=\"http" + ss + "://activex.microsoft.com/activex/controls/mplayer/en/nsmp2inf.cab#Version=6,0,02,902\" standby=\"Loading Microsoft Windows Media Player components...\" type=\"application/x-oleobject\" align=\"middle\">";
+                        Output += "<OBJECT ID=\"" + wmPlayerId + "\" width=" + pws + " height=" + tah + " classid=\"CLSID:" + aw + "\" codebase=\"http" + ss + "://activex.microsoft.com/activex/controls/mplayer/en/nsmp2inf.cab#Version=6,0,02,902\" standby=\"Loading Microsoft Windows Media Player components...\" type=\"application/x-oleobject\" align=\"middle\">";
                         Output = Output + "<PARAM name=\"URL\" value=\"" + movieUrl + "\">";
                         Output = Output + "<PARAM name=\"AutoStart\" value=\"" + ap + "\">";
                         Output = Output + "<PARAM name=\"ShowStatusBar\" value=\"True\">";
@@ -2690,7 +2690,7 @@ namespace CybeVel {
                         string ite = ConfigurationSettings.AppSettings["AEMP_Volume"];
                         if (!string.IsNullOrEmpty(ite)) Output = Output + "<PARAM NAME=\"volume\" value=\""+ite+"\">";
 
-                        Output += "<EMBED type=\"application/x-mplayer2\" pluginspage=\"http" + ss + "://www.microsoft.com/Windows/MediaPlayer/\" SRC=\"" + movieUrl + "\" name=\"" + id_0 + "\" width=" + pws + " height=" + tah + " wmode=\"transparent\" AutoStart=true></EMBED>";
+                        Output += "<EMBED type=\"application/x-mplayer2\" pluginspage=\"http" + ss + "://www.microsoft.com/Windows/MediaPlayer/\" SRC=\"" + movieUrl + "\" name=\"" + wmPlayerId + "\" width=" + pws + " height=" + tah + " wmode=\"transparent\" AutoStart=true></EMBED>";
                         Output = Output + playercss;
                         Output += "</OBJECT>";
 
@@ -2698,9 +2698,9 @@ namespace CybeVel {
                             // first frame
                             Output += "<script type=\"text/javascript\">\n";
                             Output += "function showFirstFrame" + pc + "() {\n";
-                            Output += "  if (document.getElementById('" + id_0 + "').playState==3) {\n";
-                            Output += "    document.getElementById('" + id_0 + "').controls.currentPosition = 0;\n";
-                            Output += "    document.getElementById('" + id_0 + "').controls.pause() }\n";
+                            Output += "  if (document.getElementById('" + wmPlayerId + "').playState==3) {\n";
+                            Output += "    document.getElementById('" + wmPlayerId + "').controls.currentPosition = 0;\n";
+                            Output += "    document.getElementById('" + wmPlayerId + "').controls.pause() }\n";
                             Output += "  else {\n";
                             Output += "    setTimeout('showFirstFrame" + pc + "()',25);\n";
                             Output += "  }\n";
