@@ -1237,8 +1237,8 @@ namespace CybeVel {
                                             filter = i["ID"].ToString();
                                             if (trace) dmp += "<li>Item ID=" + filter;
                                         } else if (!string.IsNullOrEmpty(isdl)) {
-                                            string KKZid = HttpContext.Current.Request.QueryString["ID"];  
-                                            int qk; int.TryParse(KKZid, out qk); 
+                                            string queryId = HttpContext.Current.Request.QueryString["ID"];  
+                                            int qk; int.TryParse(queryId, out qk); 
                                             if (isdl.Contains(":")) {
                                                 int iq = isdl.IndexOf(":");
                                                 string iql = isdl.Substring(0,iq);
@@ -1264,8 +1264,8 @@ namespace CybeVel {
                                                 int bfb1 = filter.IndexOf(";#");
                                                 if (bfb1>0) {
                                                     string bfb2 = filter.Substring(0,bfb1);
-                                                    if (trace) dmp += "<li>ID=" + bfb2 + "|" + KKZid;
-                                                    if (bfb2 == KKZid) idl = true;
+                                                    if (trace) dmp += "<li>ID=" + bfb2 + "|" + queryId;
+                                                    if (bfb2 == queryId) idl = true;
                                                 }
                                             }
                                         } else {
@@ -1773,13 +1773,13 @@ namespace CybeVel {
                                                                         hoi = i[oix].ToString();
                                                                         if (trace) dmp += hoi;
                                                                         if (hoi.Contains(";#")) {
-                                                                            SPFieldLookup ihk = (SPFieldLookup)l1.Fields.GetField(oix);
-                                                                            Guid KS1 = new Guid(ihk.LookupList);
-                                                                            SPList KS2 = web1.Lists[KS1];
-                                                                            if (trace) dmp += "|" + KS2.Title;
+                                                                            SPFieldLookup lookupField = (SPFieldLookup)l1.Fields.GetField(oix);
+                                                                            Guid lookupListId = new Guid(lookupField.LookupList);
+                                                                            SPList lookupList = web1.Lists[lookupListId];
+                                                                            if (trace) dmp += "|" + lookupList.Title;
                                                                             int iw = hoi.IndexOf(";#");
-                                                                            SPListItem KS3 = KS2.GetItemById(Int32.Parse(hoi.Substring(0,iw)));
-                                                                            hoi = KS3["FileRef"].ToString();
+                                                                            SPListItem lookupItem = lookupList.GetItemById(Int32.Parse(hoi.Substring(0,iw)));
+                                                                            hoi = lookupItem["FileRef"].ToString();
                                                                             if (trace) dmp += "|" + hoi;
                                                                         } else {
                                                                             int jxd = hoi.IndexOf(", http");
