@@ -1116,15 +1116,15 @@ namespace CybeVel {
 
                                 l1 = web1.Lists[ll[0]];
 
-				    			int ltype = (int) l1.BaseTemplate;
-                                if (trace) dmp += "<li>ListType=" + ltype;
+				    			SPListTemplateType ltype = l1.BaseTemplate;
+                                if (trace) dmp += "<li>ListType=" + (int) ltype;
 
                                 string intLList = l1.RootFolder.Name;
                                 if (trace) dmp += "<li>InternalListName=" + intLList;
 
-                                bool vLibView = (ltype == 103);
-                                bool LibView = (ltype == 101);
-                                bool vidLib = (SPVersion > 14 && (ltype == 851 || intLList == "SiteAssets"));
+                                bool vLibView = (ltype == SPListTemplateType.Links);
+                                bool LibView = (ltype == SPListTemplateType.DocumentLibrary);
+                                bool vidLib = (SPVersion > 14 && (ltype == SPListTemplateType.AssetLibrary || intLList == "SiteAssets"));
                                 if (vidLib && isGallery) thumbnailimage = "Preview Image URL";
 
                                 detailpage = web1.Url + "/" + l1.Forms[PAGETYPE.PAGE_DISPLAYFORM].Url;
@@ -1425,7 +1425,7 @@ namespace CybeVel {
                                                         if (trace) dmp += "|Content Type=" + ctype;
                                                     }
                                                     try {
-                                                        if (ltype == 851 && i[body] != null) {
+                                                        if (ltype == SPListTemplateType.AssetLibrary && i[body] != null) {
                                                             ssp = i[body].ToString();
                                                             if (trace) dmp += "|" + ssp;
                                                         }
@@ -1438,7 +1438,7 @@ namespace CybeVel {
                                                 sectx = i["FileRef"].ToString();
                                                 if (trace) dmp += "<hr><b>" + i.ID +"</b> " + sectx;
 
-                                                if (ltype == 851 && (sectx.EndsWith(".jpg") || sectx.EndsWith(".png"))) { // skip thumbnail images of video sets
+                                                if (ltype == SPListTemplateType.AssetLibrary && (sectx.EndsWith(".jpg") || sectx.EndsWith(".png"))) { // skip thumbnail images of video sets
                                                     continue;
                                                 } else {
 
@@ -1509,7 +1509,7 @@ namespace CybeVel {
                                                     }
 
                                                     // handle description of subfolders
-                                                    if (string.IsNullOrEmpty(captiant) && ltype == 851) captiant = ssp;
+                                                    if (string.IsNullOrEmpty(captiant) && ltype == SPListTemplateType.AssetLibrary) captiant = ssp;
 
                                                     string bs1 = captiant.Replace("\r\n","<br>");
                                                     bs1 = bs1.Replace("\r","<br>");
@@ -1628,7 +1628,7 @@ namespace CybeVel {
                                                     if (jit>0) fte = uu1.Substring(jit+1).ToLower();
                                                     bool skip = (fte == "aspx");
                                                     if (trace) dmp += "<li>skip=" + fte;
-                                                    if (SPVersion > 14 && ctype == "Video Rendition" && ltype == 851 && i["VideoSetDefaultEncoding"] == null) skip=true; 
+                                                    if (SPVersion > 14 && ctype == "Video Rendition" && ltype == SPListTemplateType.AssetLibrary && i["VideoSetDefaultEncoding"] == null) skip=true; 
                                                     if (trace) dmp += "/" + skip;
                                                     if (!skip && (useHtml5 && fte!="mp4" && fte!="webm" && !fte.StartsWith("be/")) && !uu1.Contains("vimeo.com")) skip = true;
                                                     if (uu1.Contains("microsoftstream.")) skip = false;
@@ -1867,7 +1867,7 @@ namespace CybeVel {
                                                                                     }
                                                                                 }
                                                                                 if (!iffd && i[body] != null) tpl2 = i[body].ToString();
-                                                                                if (string.IsNullOrEmpty(tpl2) && ltype == 851) tpl2 = ssp;
+                                                                                if (string.IsNullOrEmpty(tpl2) && ltype == SPListTemplateType.AssetLibrary) tpl2 = ssp;
                                                                                 // playlist truncated descriptions
                                                                                 if (maxwords > 0) {
                                                                                     tpl2 = tpl2.Replace("<br", "¬<br");
