@@ -463,8 +463,7 @@ namespace CybeVel {
         }
 
         private string appSettingParms(string param, string varname) {
-            string sp = "";
-            sp = ConfigurationSettings.AppSettings[param];
+            string sp = ConfigurationSettings.AppSettings[param];
             if (string.IsNullOrEmpty(sp)) {
                 return varname;
             } else {
@@ -477,7 +476,7 @@ namespace CybeVel {
 
 			dmp += "<li><b>RENDER</b>";
 
-            bool isGallery = (!(HttpContext.Current.Request.QueryString["wp"] == null));
+            bool isGallery = (HttpContext.Current.Request.QueryString["wp"] != null);
 
             string ss = "";
             if (HttpContext.Current.Request.IsSecureConnection) ss = "s";
@@ -496,7 +495,7 @@ namespace CybeVel {
             bool iframe = false;
             bool absflag = false;
             bool absurl = false;
-            bool useHtml5 = _UseHtml5Player ? true : isGallery;
+            bool useHtml5 = _UseHtml5Player || isGallery;
             string urlmap = "";
             bool rating = false;
             int fulltrace = 0;
@@ -814,7 +813,7 @@ namespace CybeVel {
 				    string moviename="AEMP_PlayOnce";
                     string pluginid = "";
                     if (!string.IsNullOrEmpty(this.ID)) {
-                        pluginid = this.ID.ToString();
+                        pluginid = this.ID;
                         if (trace) dmp += "<li>WebPartID=" + pluginid;
                         int hk = 16;
                         if (pluginid.Length < 18) hk = pluginid.Length-2;
@@ -824,8 +823,7 @@ namespace CybeVel {
 				    try {
 					    HttpCookie moviecookie = HttpContext.Current.Request.Cookies[moviename];
 					    if (moviecookie != null) {
-						    DateTime mcv;
-						    mcv = DateTime.Parse(moviecookie.Values["Created"]);
+						    DateTime mcv = DateTime.Parse(moviecookie.Values["Created"]);
 						    if (trace) dmp += "<li>Cookie Created on=" + mcv;
 						    if (trace) dmp += "<li>Cookie Value=" + moviecookie.Values["Autoplay"];
 						    if (moviecookie.Values["Autoplay"] == "1") ap = "false";
@@ -1030,7 +1028,7 @@ namespace CybeVel {
                             bool isFolder = false;
                             foreach (PropertyDescriptor pd in props) {
                                 if (myDRV.Row[j] != null && !(myDRV.Row[j] is DBNull)) {
-                                    if (trace) dmp += "<br>- " + j + ":<b>" + pd.DisplayName.ToString() +"</b>|" + pd.Name + "=<font color=green>" + myDRV.Row[j].ToString() + "</font>";
+                                    if (trace) dmp += "<br>- " + j + ":<b>" + pd.DisplayName +"</b>|" + pd.Name + "=<font color=green>" + myDRV.Row[j].ToString() + "</font>";
                                     if (pd.Name == "DocUrl") {
                                         movieUrl = myDRV.Row[j].ToString();
                                     } else if (pd.Name == "Title") {
@@ -1131,7 +1129,7 @@ namespace CybeVel {
                                 rlid = l1.ID.ToString();
                                 if (view.Contains("[")) {
                                     foreach (string ff in HttpContext.Current.Request.QueryString) {
-                                        view = view.Replace("[" + ff + "]",HttpContext.Current.Request.QueryString[ff].ToString());
+                                        view = view.Replace("[" + ff + "]",HttpContext.Current.Request.QueryString[ff]);
                                     }
                                     if (view.Contains("[")) {
                                         view = "";
@@ -1408,7 +1406,7 @@ namespace CybeVel {
                                                 string ctype = "";
                                                 if (i.Folder != null && !play_all) {
                                                     ssp = "";
-                                                    if (trace) dmp += "<br><b>" + i.ID +"</b> Folder=" + i.Folder.ToString();
+                                                    if (trace) dmp += "<br><b>" + i.ID +"</b> Folder=" + i.Folder;
                                                     if (!string.IsNullOrEmpty(view) && !list.Contains("/")) {
                                                         try {                                                            
                                                             if (i["ContentType"] != null) {
@@ -1421,7 +1419,7 @@ namespace CybeVel {
                                                             dmp += "<br>Content Type error:" + ex.Message + "<li>" + ex.StackTrace;
                                                         }
                                                     } else if (i.ContentType != null) {
-                                                        ctype = i.ContentType.Name.ToString();
+                                                        ctype = i.ContentType.Name;
                                                         if (trace) dmp += "|Content Type=" + ctype;
                                                     }
                                                     try {
@@ -1962,8 +1960,7 @@ namespace CybeVel {
                                             }
 
                                             if (random) {
-                                                DateTime tt = DateTime.Now;
-                                                Random rr = new Random(tt.Millisecond);
+                                                Random rr = new Random(DateTime.Now.Millisecond);
                                                 int ranValue = rr.Next(ic);
                                                 if (trace) dmp += "<li>Random Video=" + ranValue;
                                                 movieUrl = (string) al[ranValue];
@@ -1995,8 +1992,7 @@ namespace CybeVel {
                                                 hh = nw % jj;
                                                 if (trace) dmp += "<li>Weeks elapsed=" + nw + "|" + hh;
                                             } else if (!top) {
-                                                DateTime tt = DateTime.Now;
-                                                Random rr = new Random(tt.Millisecond);
+                                                Random rr = new Random(DateTime.Now.Millisecond);
                                                 hh = rr.Next(jj);
                                             }
                                             SPListItem i = col1[hh];
@@ -2018,7 +2014,7 @@ namespace CybeVel {
                                                         dmp += "<br>Content Type error:" + ex.Message + "<li>" + ex.StackTrace;
                                                     }
                                                 } else if (i.ContentType != null) {
-                                                    ssp = i.ContentType.Name.ToString();
+                                                    ssp = i.ContentType.Name;
                                                     if (trace) dmp += "|Content Type=" + ssp;
                                                 }
                                                 bool vset = (SPVersion > 14  && ssp == "Video");
@@ -2142,7 +2138,7 @@ namespace CybeVel {
                                                     noposts = "";
                                                     Output += "<script type=\"text/javascript\">\n";
                                                     Output += "function AEHideMediaPlayerWebpart() {\n";
-                                                    Output += "  document.getElementById('MSOZoneCell_WebPart" + this.ClientID.ToString() + "').style.display='none';\n";
+                                                    Output += "  document.getElementById('MSOZoneCell_WebPart" + this.ClientID + "').style.display='none';\n";
                                                     Output += "}\n";
                                                     Output += "</script>\n";
                                                     if (!this.Page.ClientScript.IsStartupScriptRegistered("AEMPHide"))
@@ -2277,7 +2273,7 @@ namespace CybeVel {
                     if (showtitle > 0 && SetTitle) {
                         Output += "  var Cap" + pc + " = new Array();\n";
                         for (int im=0; im<cv; im++) {
-                            Output += "  Cap" + pc + "[" + im.ToString() + "] = '" + cup[im] + "'\n";
+                            Output += "  Cap" + pc + "[" + im + "] = '" + cup[im] + "'\n";
                         }
                     }
                     // caption functions
